@@ -17,6 +17,12 @@ namespace SharePoint.RenneVan
         public App() 
         { 
         }
+
+        [STAThread]
+        public static void Main()
+        {
+            new App().Run(new MainWindow());
+        }
     }
 
     /// <summary>
