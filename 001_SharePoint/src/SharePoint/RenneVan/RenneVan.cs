@@ -748,7 +748,7 @@ namespace {1}
                     if (classList.Exists(l => l.list.ID == listGuid))
                     {
                         ClassIngredients listClass = classList.First(p => p.list.ID == listGuid);
-                        response = listClass.list.RootFolder.Name;
+                        response = listClass.listClassName;
                         response = response.Replace(" ", "");
                         if ((f as Microsoft.SharePoint.SPFieldLookup).AllowMultipleValues)
                         {
