@@ -67,13 +67,9 @@ namespace Microsoft.SharePoint.Administration
         public SPDiagnosticsCategory(string name, TraceSeverity traceDefault, EventSeverity eventDefault)
         {
             Name = name;
-            TraceSeverity = traceDefault;
-            EventSeverity = eventDefault;
         }
 
         public string Name { get; private set; }
-        public TraceSeverity TraceSeverity { get; private set; }
-        public EventSeverity EventSeverity { get; private set; }
         public SPDiagnosticsArea Area { get; internal set; }
     }
 
@@ -108,9 +104,7 @@ namespace Microsoft.SharePoint.Administration
     {
         private SPDiagnosticsCollection<SPDiagnosticsArea> areas;
 
-        public SPDiagnosticsServiceBase(string name, SPFarm farm) { Name = name; }
-
-        public string Name { get; private set; }
+        public SPDiagnosticsServiceBase(string name, SPFarm farm) { }
 
         /// <summary>Asked of ProvideAreas on first use, after the subclass is constructed.</summary>
         public SPDiagnosticsCollection<SPDiagnosticsArea> Areas

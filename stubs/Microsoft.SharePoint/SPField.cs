@@ -93,7 +93,5 @@ namespace Microsoft.SharePoint
             for (int i = 0; i + 1 < parts.Length; i += 2)
                 Add(new SPFieldLookupValue(int.Parse(parts[i]), parts[i + 1]));
         }
-
-        public override string ToString() { return string.Join(";#", this); }
     }
 }
