@@ -52,14 +52,14 @@ namespace Microsoft.SharePoint
             SPListItem item;
             if (!stored.TryGetValue(id, out item))
                 throw new ArgumentException("Item does not exist: " + id);
-            return new SPListItem(this, item.ID, item.UniqueId, new Hashtable(item.values));
+            return item.Copy();
         }
 
         internal void Store(SPListItem item)
         {
             if (item.ID == 0)
                 item.Stored(++lastId, Guid.NewGuid());
-            stored[item.ID] = new SPListItem(this, item.ID, item.UniqueId, new Hashtable(item.values));
+            stored[item.ID] = item.Copy();
         }
     }
 
@@ -71,7 +71,7 @@ namespace Microsoft.SharePoint
 
     public class SPListItem
     {
-        internal readonly Hashtable values;
+        private readonly Hashtable values;
 
         internal SPListItem(SPList list, int id, Guid uniqueId, Hashtable _values)
         {
@@ -105,6 +105,11 @@ namespace Microsoft.SharePoint
             if (field == null)
                 throw new ArgumentException("Field does not exist: " + name);
             return field.InternalName;
+        }
+
+        internal SPListItem Copy()
+        {
+            return new SPListItem(ParentList, ID, UniqueId, new Hashtable(values));
         }
 
         internal void Stored(int id, Guid uniqueId)

@@ -25,7 +25,7 @@ namespace Microsoft.SharePoint
         {
             SPSite found = SPFarm.Local.Services.GetValue<SPWebService>("").WebApplications
                 .SelectMany(a => a.Sites)
-                .FirstOrDefault(s => string.Equals(s.Url, (requestUrl ?? "").TrimEnd('/'), StringComparison.OrdinalIgnoreCase));
+                .FirstOrDefault(s => SameUrl(s.Url, requestUrl));
             if (found == null)
                 throw new FileNotFoundException("No site at " + requestUrl);
             Url = found.Url;
