@@ -128,8 +128,9 @@ namespace RenneVan.Tests
             List<ClassIngredients> classList = ProjectsAndTasks();
             SPContentType milestone = new SPContentType("Milestone");
             milestone.Fields.Add(tasks.ContentTypes[0].Fields[0]);
+            milestone.Fields.Add(tasks.ContentTypes[0].Fields.First(f => f.Title == "Due"));
             tasks.ContentTypes.Add(milestone);
-            classList.Add(CollectOf(tasks, "Milestone", "Milestone", "Title"));
+            classList.Add(CollectOf(tasks, "Milestone", "Milestone", "Title", "Due"));
             List<string> code = Generate(classList, false);
 
             Assert.Contains("public partial class Tasks", code[2]);
@@ -140,6 +141,8 @@ namespace RenneVan.Tests
             Assert.Contains("public ListOfMilestone convertMilestone(", code[2]);
             Assert.Contains("i = getMilestoneById(item.ID);", code[2]);
             Assert.Contains("public Milestone CreateMilestone()", code[2]);
+            Assert.Contains("public ListOfMilestone getMilestoneByDue(DateTime filterValue)", code[2]);
+            Assert.Contains("oList = convertMilestone(listItems, oList);", code[2]);
         }
 
         [Fact]
@@ -153,6 +156,9 @@ namespace RenneVan.Tests
             Assert.DoesNotContain("INotifyPropertyChanged", readOnly);
             Assert.Contains("public Int32 Budget { get; private set; }", readOnly);
             Assert.Contains("try{Budget = safe<Int32>(i, Fields.Budget);}catch{}", readOnly);
+            string readOnlyTask = Generate(classList, true)[1];
+            Assert.Contains("public Project Project_ { get; private set; }", readOnlyTask);
+            Assert.Contains("try{Project_ = (new Projects(i.Web)).getById(", readOnlyTask);
             Assert.DoesNotContain("Update(", readOnly);
             Assert.DoesNotContain("Delete(", readOnly);
             Assert.DoesNotContain("Create(", readOnly);

@@ -310,7 +310,7 @@ namespace {1}
                         String.Format(""<Where><Eq><FieldRef Name='{1}'{4} /><Value Type='{3}'>{{0}}</Value></Eq></Where>"", 
                                         filterValue{5}); 
                         SPListItemCollection listItems = list.GetItems(qry);
-                        oList = convert(listItems, oList);  
+                        oList = convert{7}(listItems, oList);  
                     }} 
                 }}catch{{}}// Item was not found, return null ? or raise exception?
             }}
@@ -548,7 +548,7 @@ namespace {1}
         /// TypeAsString: {3}
         /// Type: {4}
         /// </summary>
-        public {0} {1} {{ get; private set; }}", field.newPropertyType, field.newPropertyName, field.Description, field.TypeAsString, field.Type.ToString());
+        public {0} {1} {{ get; private set; }}", field.newPropertyType, field.newPropertyName + (field.newPropertyName == field.newPropertyType ? "_" : ""), field.Description, field.TypeAsString, field.Type.ToString());
             
         }
 
