@@ -27,7 +27,8 @@ namespace SharePoint.RenneVan
             if (f is SPFieldLookup)
             {
                 SPFieldLookup lookup = (SPFieldLookup)f;
-                ClassIngredients listClass = lookedUpClass();
+                Guid listGuid = new Guid(lookup.LookupList);
+                ClassIngredients listClass = classList.FirstOrDefault(l => l.list.ID == listGuid);
                 if (listClass != null)
                 {
                     // listClassName is read first, since it may rename the class ("Tasks_0").
@@ -55,16 +56,6 @@ namespace SharePoint.RenneVan
                     return "String /* SPFieldMultiChoice */ ";
             }
             return f.TypeAsString;
-        }
-
-        /// <summary>The class collected from the list this lookup field points to; null for other fields.</summary>
-        private ClassIngredients lookedUpClass()
-        {
-            SPFieldLookup lookup = f as SPFieldLookup;
-            if (lookup == null)
-                return null;
-            Guid listGuid = new Guid(lookup.LookupList);
-            return classList.FirstOrDefault(l => l.list.ID == listGuid);
         }
     }
 }

@@ -742,16 +742,20 @@ namespace {1}
                     return string.Format("safe<{1}>(i, Fields.{0})", fieldName, type);
             }
                 string response = string.Empty;
-                ClassIngredients listClass = lookedUpClass();
-                if (listClass != null)
+                if (f is Microsoft.SharePoint.SPFieldLookup)
                 {
-                    response = listClass.listClassName;
-                    response = response.Replace(" ", "");
-                    if ((f as Microsoft.SharePoint.SPFieldLookup).AllowMultipleValues)
+                    Guid listGuid = new Guid(((Microsoft.SharePoint.SPFieldLookup)f).LookupList);
+                    if (classList.Exists(l => l.list.ID == listGuid))
                     {
-                        return string.Format("(new {1}(i.Web)).getByIds(safe<SPFieldLookupValueCollection>(i,Fields.{0}));", f.InternalName, response);
+                        ClassIngredients listClass = classList.First(p => p.list.ID == listGuid);
+                        response = listClass.listClassName;
+                        response = response.Replace(" ", "");
+                        if ((f as Microsoft.SharePoint.SPFieldLookup).AllowMultipleValues)
+                        {
+                            return string.Format("(new {1}(i.Web)).getByIds(safe<SPFieldLookupValueCollection>(i,Fields.{0}));", f.InternalName, response);
+                        }
+                        return string.Format("(new {1}(i.Web)).getById(safe<SPFieldLookupValue>(i,Fields.{0}).LookupId);", f.InternalName, response);
                     }
-                    return string.Format("(new {1}(i.Web)).getById(safe<SPFieldLookupValue>(i,Fields.{0}).LookupId);", f.InternalName, response);
                 }
                 return string.Format("safe<{1}>(i, Fields.{0})", fieldName, type);
         }
