@@ -7,16 +7,6 @@ namespace SharePoint.RenneVan
     internal partial class Field
     {
         /// <summary>
-        /// The name the generated property is declared and assigned under: newPropertyName, with a
-        /// trailing "_" when it equals newPropertyType (a lookup Project of type Project gives
-        /// Project_).
-        /// </summary>
-        public string declaredPropertyName
-        {
-            get { return newPropertyName + (newPropertyName == newPropertyType ? "_" : ""); }
-        }
-
-        /// <summary>
         /// The C# type the generated property is declared with. Built-in kinds give the names that
         /// safeCasting switches on. A lookup to a list of classList gives that list's generated
         /// class (ListOf... for multiple values), as its getById/getByIds return; other lookups

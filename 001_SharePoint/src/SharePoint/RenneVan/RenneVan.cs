@@ -484,7 +484,7 @@ namespace {1}
                 // Each field sits in its own try/catch, so one unreadable value keeps its default
                 // and the rest still load.
                 o.AppendFormat(@"
-            try{{{2}{0} = {1};}}catch{{}}", o1.declaredPropertyName, o1.safeCasting(), isReadOnly ? string.Empty : "_");
+            try{{{2}{0} = {1};}}catch{{}}", o1.newPropertyName+(o1.newPropertyName==o1.newPropertyType ? "_":""), o1.safeCasting(), isReadOnly ? string.Empty : "_");
             }
             
             o.Append(@"
@@ -548,7 +548,7 @@ namespace {1}
         /// TypeAsString: {3}
         /// Type: {4}
         /// </summary>
-        public {0} {1} {{ get; private set; }}", field.newPropertyType, field.declaredPropertyName, field.Description, field.TypeAsString, field.Type.ToString());
+        public {0} {1} {{ get; private set; }}", field.newPropertyType, field.newPropertyName + (field.newPropertyName == field.newPropertyType ? "_" : ""), field.Description, field.TypeAsString, field.Type.ToString());
             
         }
 
@@ -571,7 +571,7 @@ namespace {1}
             get {{ return _{1}; }} 
             set {{ if (value != _{1}) {{ _{1} = value; OnPropertyChanged(""{1}"", Fields.{6}_Guid, value); }} }}
         }}", f.newPropertyType,
-                           f.declaredPropertyName,
+                           f.newPropertyName + (f.newPropertyName == f.newPropertyType ? "_" : ""),
                            f.Description, f.TypeAsString, 
                            f.Type.ToString(), isnew,
                            f.newPropertyName);
