@@ -1,3 +1,4 @@
+extern alias Older;
 using System;
 using System.ComponentModel;
 using System.Collections;
@@ -35,6 +36,18 @@ namespace RenneVan.Tests
         private class Tasks : List
         {
             public Tasks(SPList l) { list = l; }
+        }
+
+        /// <summary>003's older copy of the content type and list classes.</summary>
+        private class OlderTask : Older::RenneVan.Common.Item
+        {
+            public OlderTask(SPListItem i) : base(i) { }
+            public void ChangeDone(bool done) { OnPropertyChanged("Done", DoneGuid, done); }
+        }
+
+        private class OlderTasks : Older::RenneVan.Common.List
+        {
+            public OlderTasks(SPList l) { list = l; }
         }
 
         private static SPList NewTaskList(SPWeb web)
@@ -156,6 +169,22 @@ namespace RenneVan.Tests
             Assert.Equal(new DictionaryEntry(DoneGuid, "True"), task.AfterProperties[0]);
             Assert.Equal("True", list.GetItemById(task.ID)["Done"]);
             Assert.True(new TaskItem(list.GetItemById(task.ID)).Done);
+        }
+
+        [Fact]
+        public void OlderListUpdateSavesTheLastChangeOfEachField()
+        {
+            SPList list = NewTaskList(Farm.NewWeb());
+            OlderTask task = new OlderTask(Store(list, "Done", "False"));
+
+            task.ChangeDone(false);
+            task.ChangeDone(true);
+            new OlderTasks(list).Update(task);
+            Assert.Equal("True", list.GetItemById(task.ID)["Done"]);
+
+            task.ChangeDone(false);
+            new OlderTasks(list).Update(task);
+            Assert.Equal("False", list.GetItemById(task.ID)["Done"]);
         }
 
         [Fact]

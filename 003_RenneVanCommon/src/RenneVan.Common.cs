@@ -10,7 +10,7 @@ namespace RenneVan.Common
 {
     public abstract class List
     {
-        private SPList list { get; set; }
+        protected SPList list { get; set; }
 
         public void Update(Item i)
         {
@@ -23,6 +23,7 @@ namespace RenneVan.Common
                 {
                     item[(Guid)de.Key] = de.Value;
                 }
+                item.Update();
             }
         }
     }
@@ -137,9 +138,9 @@ namespace RenneVan.Common
             {
                 handler(this, new PropertyChangedEventArgs(propertyName));
             }
-            // Hashtable.Add throws ArgumentException if the same field Guid changes twice before
-            // the item is written. A null propertyValue throws on ToString.
-            AfterProperties.Add(propertyGuid, propertyValue.ToString());
+            // A later change of the same field Guid replaces its value. A null propertyValue throws
+            // on ToString.
+            AfterProperties[propertyGuid] = propertyValue.ToString();
         }
         protected T safe<T>(SPListItem item, string fieldName)
         {
@@ -364,11 +365,11 @@ namespace RenneVan.Common
                 if(tmp.Length > length)
                 {
                     tmp = tmp.Substring(0, length);
-                    // Needs length of at least 20, or LastIndexOf gets a negative start and
-                    // throws. Example: length 100 on a 250-char text cuts to 100 chars, then looks
-                    // back from index 80 for a space; a space at 74 gives 74 chars plus "...".
-                    // With no space, the 100 chars are returned without "...".
-                    int chars = tmp.LastIndexOf(' ', length - 20);
+                    // Example: length 100 on a 250-char text cuts to 100 chars, then looks back
+                    // from index 80 for a space; a space at 74 gives 74 chars plus "...". With no
+                    // space, the 100 chars are returned without "...", as they are for a length
+                    // below 20, which looks back from index 0.
+                    int chars = tmp.LastIndexOf(' ', Math.Max(0, length - 20));
                     if(chars > 0)
                     {
                         tmp = tmp.Substring(0, chars) + "...";
