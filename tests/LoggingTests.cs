@@ -50,10 +50,7 @@ namespace RenneVan.Tests
                 LoggingService.LogError("e");
             });
 
-            Assert.NotNull(LoggingService.Current.Areas["starGr."]);
-            Assert.Equal(2, written.Count);
-            Assert.EndsWith("\tm", written[0]);
-            Assert.EndsWith("\te", written[1]);
+            Assert.Equal(new[] { "starGr.\tWarning\tVerbose\tm", "starGr.\tError\tUnexpected\te" }, written);
         }
 #pragma warning restore 618
     }

@@ -135,7 +135,7 @@ namespace Synovik.SharePoint.Common.Logging
         {
             SPDiagnosticsCategory category = Current.Areas[PRODUCT_DIAGNOSTIC_NAME].Categories[categoryName];
 
-            Current.WriteTrace(0, new SPDiagnosticsCategory(INFO, TraceSeverity.Verbose, EventSeverity.Information), TraceSeverity.Verbose, message);
+            Current.WriteTrace(0, category, TraceSeverity.Verbose, message);
         }
 
         [System.ObsoleteAttribute("Please use public static void LogError(Site siteName, string categoryName, string message) instead", false)]
@@ -143,7 +143,7 @@ namespace Synovik.SharePoint.Common.Logging
         {
             SPDiagnosticsCategory category = Current.Areas[PRODUCT_DIAGNOSTIC_NAME].Categories[ERROR];
 
-            Current.WriteTrace(0, new SPDiagnosticsCategory(INFO, TraceSeverity.Unexpected, EventSeverity.Error), TraceSeverity.Unexpected, message);
+            Current.WriteTrace(0, category, TraceSeverity.Unexpected, message);
         }
 
         #endregion
