@@ -97,7 +97,8 @@ namespace RenneVan.Tests
             SPList owners = Farm.AddList(projects.ParentWeb, "Lists/Owners", "Owner");
             tasks.ContentTypes[0].Fields.Add(new SPFieldLookup("Related", "Related", projects) { AllowMultipleValues = true });
             tasks.ContentTypes[0].Fields.Add(new SPFieldLookup("Owner", "Owner", owners) { Indexed = true });
-            classList[1] = Collect(tasks, "Tasks", "Title", "Project", "Due", "Related", "Owner");
+            tasks.ContentTypes[0].Fields.Add(new SPFieldLookup("Manager", "Manager", owners) { LookupList = "UserInfo" });
+            classList[1] = Collect(tasks, "Tasks", "Title", "Project", "Due", "Related", "Owner", "Manager");
             List<string> code = Generate(classList, false);
 
             // Project is looked up by Tasks, Tasks by nobody.
@@ -110,6 +111,8 @@ namespace RenneVan.Tests
             Assert.Contains("try{_Related = (new Projects(i.Web)).getByIds(safe<SPFieldLookupValueCollection>(i,Fields.Related));", code[1]);
             Assert.Contains("public SPFieldLookupValue Owner", code[1]);
             Assert.Contains("try{_Owner = safe<SPFieldLookupValue>(i, Fields.Owner);}catch{}", code[1]);
+            Assert.Contains("public SPFieldLookupValue Manager", code[1]);
+            Assert.Contains("try{_Manager = safe<SPFieldLookupValue>(i, Fields.Manager);}catch{}", code[1]);
 
             // One query method per indexed field.
             Assert.Contains("public ListOfTasks_0 getByProject(Project filterValue)", code[1]);
@@ -179,7 +182,15 @@ namespace RenneVan.Tests
             Assert.Contains("// using Microsoft.SharePoint.Taxonomy;", without);
             Assert.DoesNotContain("// using Microsoft.SharePoint.Taxonomy;", code);
             Assert.Contains("using Microsoft.SharePoint.Taxonomy;", code);
-            Assert.Contains("_Topics =  safe<TaxonomyFieldValueCollection>(i, Fields.Topics);", code);
+            Assert.Contains("public TaxonomyFieldValueCollection Topics", code);
+            Assert.Contains("_Topics = safe<TaxonomyFieldValueCollection>(i, Fields.Topics);", code);
+
+            // A lookup to News found in an earlier class still lets Topics be seen.
+            ClassIngredients comments = Collect(Farm.AddList(news.ParentWeb, "Lists/Comments", "Comment",
+                new SPFieldLookup("Article", "Article", news)), "Comment", "Article");
+            string looked = with.buildClassCode(new List<ClassIngredients> { comments, with }, false, true);
+            Assert.Contains("this.ID,this.Title", looked);
+            Assert.DoesNotContain("// using Microsoft.SharePoint.Taxonomy;", looked);
         }
 
         [Fact]
@@ -203,7 +214,8 @@ namespace RenneVan.Tests
             Assert.Contains("public String /* SPFieldChoice */  Status {", code);
             Assert.Contains("Status = safe<String /* SPFieldChoice */ >(i, Fields.Status);", code);
             Assert.Contains("Tags = safe<String /* SPFieldMultiChoice */ >(i, Fields.Tags);", code);
-            Assert.Contains("Total = new Object(safe<String>(i, Fields.Total));", code);
+            Assert.Contains("public String Total {", code);
+            Assert.Contains("Total = safe<String>(i, Fields.Total);", code);
             Assert.Contains("public HTML Body {", code);
             Assert.Contains("Body = new HTML(safe<String>(i, Fields.Body));", code);
         }

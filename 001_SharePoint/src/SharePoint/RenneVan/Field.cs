@@ -8,16 +8,20 @@ namespace SharePoint.RenneVan
     {
         /// <summary>
         /// The C# type the generated property is declared with. Built-in kinds give the names that
-        /// safeCasting switches on. A lookup to a list of classList gives that list's generated
-        /// class (ListOf... for multiple values), as its getById/getByIds return; other lookups
-        /// give SPFieldLookupValue(Collection). Any other kind passes its TypeAsString through.
+        /// safeCasting switches on; a calculated field is read as a String. A lookup to a list of
+        /// classList gives that list's generated class (ListOf... for multiple values), as its
+        /// getById/getByIds return; other lookups give SPFieldLookupValue(Collection). Taxonomy
+        /// fields give the value types safeCasting reads them as. Any other kind passes its
+        /// TypeAsString through.
         /// </summary>
         public string cSharpType()
         {
             if (f is SPFieldLookup)
             {
                 SPFieldLookup lookup = (SPFieldLookup)f;
-                Guid listGuid = new Guid(lookup.LookupList);
+                // A person field's LookupList ("UserInfo") is no Guid and matches no class.
+                Guid listGuid;
+                Guid.TryParse(lookup.LookupList, out listGuid);
                 ClassIngredients listClass = classList.FirstOrDefault(l => l.list.ID == listGuid);
                 if (listClass != null)
                 {
@@ -32,6 +36,7 @@ namespace SharePoint.RenneVan
             {
                 case SPFieldType.Text:
                 case SPFieldType.Note:
+                case SPFieldType.Calculated:
                     return "String";
                 case SPFieldType.Boolean:
                     return "Boolean";
@@ -45,6 +50,10 @@ namespace SharePoint.RenneVan
                 case SPFieldType.MultiChoice:
                     return "String /* SPFieldMultiChoice */ ";
             }
+            if (f.TypeAsString == "TaxonomyFieldType")
+                return "TaxonomyFieldValue";
+            if (f.TypeAsString == "TaxonomyFieldTypeMulti")
+                return "TaxonomyFieldValueCollection";
             return f.TypeAsString;
         }
     }

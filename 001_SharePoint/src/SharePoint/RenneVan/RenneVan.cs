@@ -132,8 +132,9 @@ namespace {0}
             string nativeListGuid = string.Format("{{{0}}}", this.list.ID.ToString().ToUpper());
 
             bool containsThisList = false;
-            // Searches the fields of every class generated together for a lookup to this list. The
-            // first hit ends both loops and enables the "ID;#Title" ToString below.
+            // Searches the fields of every class generated together for a lookup to this list, which
+            // enables the "ID;#Title" ToString below, and for a taxonomy field. Both loops end once
+            // both have been found.
             foreach (ClassIngredients c in classList) {
                 foreach (object f in c.selectedFields)
                 {
@@ -150,10 +151,10 @@ namespace {0}
                         {
                             hasLookups = true;
                             containsThisList = true;
-                            break;
+                            if (needTaxonomy) break;
                         }
                 }
-                if (containsThisList) break;
+                if (containsThisList && needTaxonomy) break;
             }
 
             // The timestamp uses local time, so every run changes the file text.
@@ -744,7 +745,10 @@ namespace {1}
                 string response = string.Empty;
                 if (f is Microsoft.SharePoint.SPFieldLookup)
                 {
-                    Guid listGuid = new Guid(((Microsoft.SharePoint.SPFieldLookup)f).LookupList);
+                    // A person field's LookupList ("UserInfo") is no Guid: listGuid stays empty and
+                    // matches no class.
+                    Guid listGuid;
+                    Guid.TryParse(((Microsoft.SharePoint.SPFieldLookup)f).LookupList, out listGuid);
                     if (classList.Exists(l => l.list.ID == listGuid))
                     {
                         ClassIngredients listClass = classList.First(p => p.list.ID == listGuid);

@@ -71,6 +71,7 @@ namespace SharePoint.RenneVan
                         foreach (SPSite site in webApp.Sites)
                         {
                             listBoxSites.Items.Add(site.Url);
+                            site.Dispose();
                         }
                     }
                 }
@@ -97,6 +98,10 @@ namespace SharePoint.RenneVan
         /// </summary>
         private void OpenSitesBtn_Click(object sender, RoutedEventArgs e)
         {
+            // Nothing is remembered or opened until an address is typed or selected.
+            if (string.IsNullOrEmpty(listBoxSites.Text))
+                return;
+
             List<string> sites = new List<string>();
             foreach (var item in listBoxSites.Items)
             {
@@ -320,10 +325,9 @@ namespace SharePoint.RenneVan
                 //Removes duplicates from the list
                 var duplicates = classList.RemoveAll(delete => delete.contentTypeName == contentTypeName && delete.namespaceName == namespaceName);
 
-                // Removing while counting forward skips the item that slides into index i, so two
-                // adjacent matches leave one behind.
-                for (int i = 0; i < listBoxNewClasses.Items.Count; i++) {
-                    if(((ClassIngredients)listBoxNewClasses.Items[i]).Title == contentTypeName)
+                // Counting backward, so removing one entry shifts none that is still to be checked.
+                for (int i = listBoxNewClasses.Items.Count - 1; i >= 0; i--) {
+                    if(((ClassIngredients)listBoxNewClasses.Items[i]).Title == contentTypeName && ((ClassIngredients)listBoxNewClasses.Items[i]).namespaceName == namespaceName)
                     {
                         listBoxNewClasses.Items.RemoveAt(i);
                     }
@@ -467,16 +471,15 @@ namespace SharePoint.RenneVan
             foreach(var delete in removable)
             {
                 listBoxNewClasses.Items.Remove(delete);
-                // This removes every stored class with the same class name, whatever its
-                // namespace.
-                var removed = classList.RemoveAll(d => d.contentTypeName == delete.contentTypeName);
+                // This removes every stored class with the same class name and namespace.
+                var removed = classList.RemoveAll(d => d.contentTypeName == delete.contentTypeName && d.namespaceName == delete.namespaceName);
             }
             removable.Clear();
         }
 
         /// <summary>
         /// Serialises only the currently selected classes to JSON. If conversion fails, the error
-        /// is shown and the file is still written with an empty body.
+        /// is shown and the file is left as it was.
         /// </summary>
         private void Save_Click(object sender, RoutedEventArgs e)
         {
@@ -512,6 +515,7 @@ namespace SharePoint.RenneVan
                 catch (Exception ex)
                 {
                     textBlockCode.Text += ex.ToString();
+                    return;
                 }
 
                 File.WriteAllText(filename, sb.ToString());
@@ -541,13 +545,12 @@ namespace SharePoint.RenneVan
                 var sb = File.ReadAllText(filename);
 
                 var serializer = new JavaScriptSerializer();
-                // This runs outside the try, so unreadable JSON throws out of the handler. A file
-                // containing "null" leaves the list null, and the loop below then throws, which is
-                // caught by the outer catch.
-                var stuffFromJson = serializer.Deserialize<List<JsonClassIngredients>>(sb);
 
                 try
                 {
+                    // Unreadable JSON throws here, and a file containing "null" leaves the list
+                    // null so the loop below throws; the outer catch reports both.
+                    var stuffFromJson = serializer.Deserialize<List<JsonClassIngredients>>(sb);
                     foreach (var stuff in stuffFromJson)
                     {
                         // A failing entry is reported and skipped, so the remaining entries still
