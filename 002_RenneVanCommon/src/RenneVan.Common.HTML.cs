@@ -40,9 +40,9 @@ namespace RenneVan.Common {
       if (html.Length > 1) {
         if (html.Length > length) {
           html = html.Substring(0, length);
-          // Length must be at least 20, or the start index is negative and this throws. With
-          // length 100, the search runs back from index 80 for a space.
-          int i = html.LastIndexOf(' ', length - 20);
+          // With length 100, the search runs back from index 80 for a space; a length below 20
+          // searches from index 0.
+          int i = html.LastIndexOf(' ', System.Math.Max(0, length - 20));
           // If no space is found, the text stays cut at length characters with no ellipsis.
           if (i > 0) {
             html = html.Substring(0, i) + "...";
