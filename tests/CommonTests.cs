@@ -38,7 +38,7 @@ namespace RenneVan.Tests
             public Tasks(SPList l) { list = l; }
         }
 
-        /// <summary>003's older copy of the content type and list classes.</summary>
+        /// <summary>RenneVan.Common.Older's copy of the content type and list classes.</summary>
         private class OlderTask : Older::RenneVan.Common.Item
         {
             public OlderTask(SPListItem i) : base(i) { }
