@@ -92,10 +92,6 @@ namespace Synovik.SharePoint.Common.Logging
 
             List<SPDiagnosticsArea> areas = new List<SPDiagnosticsArea>();
 
-            List<SPDiagnosticsArea> list = areas;
-
-            string product = Product;
-
             List<SPDiagnosticsCategory> categories = new List<SPDiagnosticsCategory>();
 
             // These category names are the keys LogMessage and LogErr use to look categories up.
@@ -106,7 +102,7 @@ namespace Synovik.SharePoint.Common.Logging
             categories.Add(new SPDiagnosticsCategory(ERROR, TraceSeverity.Unexpected, EventSeverity.Error));
 
 
-            list.Add(new SPDiagnosticsArea(product, categories));
+            areas.Add(new SPDiagnosticsArea(Product, categories));
 
             return areas;
         }
