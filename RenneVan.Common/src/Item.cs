@@ -361,10 +361,9 @@ namespace RenneVan.Common
                 {
                     if (item[fieldName] != null)
                     {
-                        var tempStr = new string[2] { string.Empty, string.Empty };
                         // Keeps the text before the first comma of a "url, description" value, so
                         // "x, y" gives "x"; a value with no comma comes back whole.
-                        tempStr = safeString(item, fieldName).Split(new char[] { ',' });
+                        var tempStr = safeString(item, fieldName).Split(new char[] { ',' });
                         s = tempStr[0];
                     }
                 }

@@ -706,7 +706,7 @@ namespace {1}
         /// </summary>
         public string safeCasting()
         {
-            string type = cSharpType().ToString();
+            string type = cSharpType();
             string fieldName = f.InternalName;
             
             // Switch for better performance

@@ -78,7 +78,7 @@ namespace SharePoint.RenneVan
             }
             else
             {
-                string AppConfig_Sites = ConfigurationManager.AppSettings["Sites"].ToString();
+                string AppConfig_Sites = ConfigurationManager.AppSettings["Sites"];
                 // RemoveEmptyEntries drops the blanks left by doubled or trailing commas, so
                 // "a,,b," yields two entries.
                 string[] sites = AppConfig_Sites.Split(new Char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
@@ -116,8 +116,7 @@ namespace SharePoint.RenneVan
                     sites.Add(listBoxSites.Text);
 
             // Convert the list into one comma separated string
-            string[] array = sites.ToArray();
-            string newSites = string.Join(",", array);
+            string newSites = string.Join(",", sites);
 
             // ConfigurationManager access to App.config to save the changes
             Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
@@ -228,9 +227,9 @@ namespace SharePoint.RenneVan
                     // offered because they cannot be set through generated code.
                     if (fld.ReadOnlyField || (fld.Hidden && fld.Sealed))
                     {
-                        continue;;
+                        continue;
                     }
-                    var index = listBoxFields.Items.Add(new SPField_Extended(fld));
+                    listBoxFields.Items.Add(new SPField_Extended(fld));
                 }
             }
         }
@@ -323,7 +322,7 @@ namespace SharePoint.RenneVan
                     return;
 
                 //Removes duplicates from the list
-                var duplicates = classList.RemoveAll(delete => delete.contentTypeName == contentTypeName && delete.namespaceName == namespaceName);
+                classList.RemoveAll(delete => delete.contentTypeName == contentTypeName && delete.namespaceName == namespaceName);
 
                 // Counting backward, so removing one entry shifts none that is still to be checked.
                 for (int i = listBoxNewClasses.Items.Count - 1; i >= 0; i--) {
@@ -436,7 +435,7 @@ namespace SharePoint.RenneVan
                         // selected.
                         if (auxF.field.Title == itemAuxF.Title)
                         {
-                            listBoxFields.SelectedItems.Add((SPField_Extended)itemF);
+                            listBoxFields.SelectedItems.Add(auxF);
                             break;
                         }
                     }
@@ -472,7 +471,7 @@ namespace SharePoint.RenneVan
             {
                 listBoxNewClasses.Items.Remove(delete);
                 // This removes every stored class with the same class name and namespace.
-                var removed = classList.RemoveAll(d => d.contentTypeName == delete.contentTypeName && d.namespaceName == delete.namespaceName);
+                classList.RemoveAll(d => d.contentTypeName == delete.contentTypeName && d.namespaceName == delete.namespaceName);
             }
             removable.Clear();
         }
@@ -542,7 +541,7 @@ namespace SharePoint.RenneVan
             {
                 // Open document  
                 string filename = dlg.FileName;
-                var sb = File.ReadAllText(filename);
+                var json = File.ReadAllText(filename);
 
                 var serializer = new JavaScriptSerializer();
 
@@ -550,7 +549,7 @@ namespace SharePoint.RenneVan
                 {
                     // Unreadable JSON throws here, and a file containing "null" leaves the list
                     // null so the loop below throws; the outer catch reports both.
-                    var stuffFromJson = serializer.Deserialize<List<JsonClassIngredients>>(sb);
+                    var stuffFromJson = serializer.Deserialize<List<JsonClassIngredients>>(json);
                     foreach (var stuff in stuffFromJson)
                     {
                         // A failing entry is reported and skipped, so the remaining entries still
