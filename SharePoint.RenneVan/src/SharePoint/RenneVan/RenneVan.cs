@@ -61,15 +61,15 @@ namespace SharePoint.RenneVan
         public System.Collections.IList selectedFields { get; private set; }
         public string contentTypeName { get; private set; }
         public string namespaceName { get; private set; }
-        public ContentType originalContentTypeName { get; set; }
+        public ContentType originalContentType { get; set; }
 
-        public ClassIngredients(SPList _list, System.Collections.IList _selectedFields, string _contentTypeName, ContentType _originalContentTypeName, string _namespaceName)
+        public ClassIngredients(SPList _list, System.Collections.IList _selectedFields, string _contentTypeName, ContentType _originalContentType, string _namespaceName)
         {
             list = _list;
             selectedFields = _selectedFields;
             contentTypeName = _contentTypeName;
             namespaceName = _namespaceName;
-            originalContentTypeName = _originalContentTypeName;
+            originalContentType = _originalContentType;
         }
 
         public string buildOtherMembers()
@@ -591,9 +591,9 @@ namespace {1}
         public JsonClassIngredients() { }
         public JsonClassIngredients(ClassIngredients _inner) { inner = _inner; }
 
-        public JsonClassIngredients(SPList _list, System.Collections.IList _selectedFields, string _contentTypeName, ContentType _originalContentTypeName, string _namespaceName)
+        public JsonClassIngredients(SPList _list, System.Collections.IList _selectedFields, string _contentTypeName, ContentType _originalContentType, string _namespaceName)
         {
-            inner = new ClassIngredients(_list, _selectedFields, _contentTypeName, _originalContentTypeName, _namespaceName);
+            inner = new ClassIngredients(_list, _selectedFields, _contentTypeName, _originalContentType, _namespaceName);
         }
 
         /// <summary>
@@ -628,7 +628,7 @@ namespace {1}
         }
         public string contentTypeName { get { return (!string.IsNullOrEmpty(_contentTypeName))?  _contentTypeName : inner.contentTypeName; } set { _contentTypeName = value; } }
         public string namespaceName { get { return (!string.IsNullOrEmpty(_namespaceName))? _namespaceName : inner.namespaceName; } set { _namespaceName = value; } }
-        public string originalContentTypeName { get { return (!string.IsNullOrEmpty(_originalContentTypeName)) ? _originalContentTypeName : inner.originalContentTypeName.ToString(); } set { _originalContentTypeName = value; } }
+        public string originalContentTypeName { get { return (!string.IsNullOrEmpty(_originalContentTypeName)) ? _originalContentTypeName : inner.originalContentType.ToString(); } set { _originalContentTypeName = value; } }
     
         private string _site = string.Empty;
         private string _web = string.Empty;

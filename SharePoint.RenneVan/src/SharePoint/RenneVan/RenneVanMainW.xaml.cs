@@ -299,11 +299,11 @@ namespace SharePoint.RenneVan
             List<SPField_Extended> selectedFields;
             string contentTypeName;
             string namespaceName;
-            ContentType originalContentTypeName;
+            ContentType originalContentType;
 
-            //Just store the list and the originalContentTypeName
+            //Just store the list and the originalContentType
             list = (SPList)listBoxLists.SelectedValue;
-            originalContentTypeName = listBoxContentTypes.SelectedItem as ContentType;
+            originalContentType = listBoxContentTypes.SelectedItem as ContentType;
 
             //Store contentTypeName and namespaceName
             contentTypeName = textBoxContentTypeName.Text;
@@ -333,7 +333,7 @@ namespace SharePoint.RenneVan
                 }
                 MessageBox.Show("Duplicate removed.");
             }
-            ClassIngredients ci = new ClassIngredients(list, selectedFields, contentTypeName, originalContentTypeName, namespaceName);
+            ClassIngredients ci = new ClassIngredients(list, selectedFields, contentTypeName, originalContentType, namespaceName);
             classList.Add(ci);
             listBoxNewClasses.Items.Add(ci);
 
@@ -406,7 +406,7 @@ namespace SharePoint.RenneVan
                 {
                     var auxCT = itemCT as ContentType;
                     // The content type is matched by name, not by ID.
-                    if (auxCT.Name == ci.originalContentTypeName.Name)
+                    if (auxCT.Name == ci.originalContentType.Name)
                     {
                         listBoxContentTypes.SelectedItem = itemCT;
                         break;
